@@ -6,6 +6,11 @@ using System.Text;
 namespace GeigerMonitor
 {
 	/// <summary>
+	/// Receives each read: result code, status (1 for a framed line) and the line's text.
+	/// </summary>
+	public delegate void CallBack(int result, int status, string data);
+
+	/// <summary>
 	/// Serial port that reads CRLF-terminated lines on a background thread and hands each one to
 	/// the shared callback.
 	/// </summary>
