@@ -121,6 +121,7 @@ namespace GeigerMonitor
 		//------------------------
 		public void ReadStop()
 		{
+			Close();
 		}
 
 		private void ReadComOnThread()
@@ -212,7 +213,7 @@ namespace GeigerMonitor
 				}
 			}
 
-			return System.Text.Encoding.Unicode.GetString(byteData);
+			return System.Text.Encoding.Unicode.GetString(byteData, 0, i);
 		}
 		
 
