@@ -22,7 +22,7 @@ namespace GeigerMonitor
 		/// </summary>
 		static CallBack _rcvCallback = null;
 
-		static Thread _threadRead = null;
+		Thread _threadRead = null;
 		volatile bool _shouldStop;
 
 		private string _com_port = "";
@@ -80,8 +80,8 @@ namespace GeigerMonitor
 				throw e;
 			}
 
-			// The thread field is static, so a second open instance reuses an already-running
-			// reader.
+			// Each instance has its own reader thread; one still running from before a Close goes on
+			// reading the reopened port.
 			if (_threadRead != null && _threadRead.IsAlive)
 				return;
 
@@ -101,8 +101,8 @@ namespace GeigerMonitor
 						// The flag is set before the port closes so that the blocked ReadLine
 						// throws and the loop ends instead of reading again.
 						_shouldStop = true;
-						base.Close();
 					}
+					base.Close();
 				}
 				catch (Exception e)
 				{
@@ -134,7 +134,8 @@ namespace GeigerMonitor
 				while (!_shouldStop)
 				{
 					// Result codes: 0 is a framed line, 1 is a timeout, 3 is a line not starting
-					// with STX, and -1 covers other errors, including a closed port.
+					// with STX, and -1 covers other errors, including a closed port; an error of the
+					// port itself also ends the loop.
 					int r = ReadResponse(out str, out readStatus);
 
 					if (r == 0)
@@ -188,8 +189,10 @@ namespace GeigerMonitor
 			{
 				return 1;
 			}
-			catch (SystemException)
+			catch (SystemException e)
 			{
+				// Only the empty line's IndexOutOfRangeException leaves the port readable.
+				if (!(e is IndexOutOfRangeException)) _shouldStop = true;
 				return -1;
 			}
 
