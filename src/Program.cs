@@ -29,6 +29,7 @@ namespace GeigerMonitor
             catch (Exception e)
             {
                 Console.WriteLine(e.Message);
+                Environment.ExitCode = 1;
                 return;
             }
 

@@ -132,6 +132,7 @@ namespace GeigerMonitor.Tests
             Process program = StartProgram(missing);
             Assert.True(program.WaitForExit(20000), "the program went on");
             Assert.Equal(e.Message + Environment.NewLine, program.StandardOutput.ReadToEnd());
+            Assert.Equal(1, program.ExitCode);
         }
 
         static Process StartProgram(string portName)
