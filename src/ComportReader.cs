@@ -52,9 +52,9 @@ namespace GeigerMonitor
 			Parity = Parity.None;
 			Handshake = Handshake.None;
 			NewLine = "\r\n";
-			// With -1 timeouts, ReadLine waits until a line arrives or the port is closed.
-			ReadTimeout = -1;
-			WriteTimeout = -1;
+			// With infinite timeouts, ReadLine waits until a line arrives or the port is closed.
+			ReadTimeout = InfiniteTimeout;
+			WriteTimeout = InfiniteTimeout;
 
 		}
 
