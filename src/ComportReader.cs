@@ -65,7 +65,7 @@ namespace GeigerMonitor
 		}
 
 		//------------------------
-		public void Open()
+		public new void Open()
 		{
 			if (IsOpen) return;
 
